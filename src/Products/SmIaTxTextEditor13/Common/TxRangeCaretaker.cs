@@ -32,6 +32,34 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
     #endregion
 
     /// <summary>
+    /// Creates the caretaker of the control's ranges and attaches it to the control's key and change events.
+    /// </summary>
+    /// <param name="txDoc">The TX text control.</param>
+    /// <param name="txTextDocument">The document of the control.</param>
+    public TxRangeCaretaker(TXTextControl txDoc, TxDocument txTextDocument)
+    {
+      this.txDocument = txDoc;
+      this.TxTextDocument = txTextDocument;
+      this.m_lstRanges = new ArrayList();
+      this.m_toDelete = new ArrayList();
+      this.m_oDocState = new TxDelta();
+
+      this.txDocument.KeyDown += txDoc_KeyDownEvent;
+      this.txDocument.KeyUp += txDoc_KeyUpEvent;
+      this.txDocument.Change += txDoc_Change;
+    }
+
+    /// <summary>
+    /// Detaches the caretaker from the control's events.
+    /// </summary>
+    public void DetachEvents()
+    {
+      this.txDocument.KeyDown -= txDoc_KeyDownEvent;
+      this.txDocument.KeyUp -= txDoc_KeyUpEvent;
+      this.txDocument.Change -= txDoc_Change;
+    }
+
+    /// <summary>
     /// Gets or sets key up callback.
     /// </summary>
     /// <value>Callback.</value>

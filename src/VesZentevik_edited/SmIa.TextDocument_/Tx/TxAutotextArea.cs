@@ -374,7 +374,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 					//TX Bug! Range end must be collapsed to range.Start before inserting any new items!
 					int save = textRange.End;
 					textRange.End = textRange.Start;
-					TxJumpPointArea jumpPointArea = (TxJumpPointArea)txDocument.InsertAreaAt(areaData.type, rangeJumppoint, ref split, ref deletion);
+					TxJumpPointArea jumpPointArea = (TxJumpPointArea)txDocument.InsertAreaAt(areaData.type, rangeJumppoint, out split, out deletion);
 					textRange.End = save;
 
 					Hashtable myHashTable = new Hashtable();

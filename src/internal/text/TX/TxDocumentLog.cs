@@ -19,7 +19,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 		/// and a class::method tag, to be used in the
 		/// log files.
 		/// </summary>
-		public static void Trace(string className, string method, string text, SmIaErrorLevel level)
+		public static void Trace(string className, string method, string text, SmIaErrorLevel level = SmIaErrorLevel.Debug1)
 		{
 			Zentevik.GALNENIA.SmIa.Common.SmIaTrace.Write("SmIaTxDocument", className + "::" + method, text, level);
 		}
