@@ -16,10 +16,10 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Base
 		private readonly Hashtable attributes = new Hashtable();
 		private bool visible = true;
 
-		// positions of the areas inside a hidden area, relative to its start, by id
+		// positions of the areas inside a hidden area relative to its start, and whether they were visible, by id
 		private Hashtable subAreaPositions = new Hashtable();
-		// ids of the empty areas that stood right after it when it was hidden
-		private ArrayList followingAreas = new ArrayList();
+		// edges of the other areas that stood at its start (0) or its end (1) when it was hidden, -1 neither, by id
+		private Hashtable edgePositions = new Hashtable();
 
 		public int Id
 		{
@@ -63,26 +63,30 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Base
 		public abstract void Show(bool showArea);
 
 		/// <summary>
-		/// Keeps the positions of the areas inside this one (all of them or its children only) relative to
-		/// its start, and which empty areas stand right after it, before its text is hidden.
+		/// Before its text is hidden: keeps the positions of the areas inside this one (all of them or
+		/// its children only) relative to its start, and hides them with it; keeps which edges of the
+		/// other areas stand at its start or its end.
 		/// </summary>
 		protected void StoreSubAreaPositions(TextDocument doc, bool recursive)
 		{
 			this.subAreaPositions.Clear();
 			foreach (Area child in doc.GetChildren(this, null, recursive))
 			{
-				this.subAreaPositions[child.Id] = new int[] { child.StartPosition - this.StartPosition, child.EndPosition - this.StartPosition };
+				this.subAreaPositions[child.Id] = new int[] { child.StartPosition - this.StartPosition, child.EndPosition - this.StartPosition, child.Visible ? 1 : 0 };
+				child.Visible = false;
 			}
-			this.followingAreas.Clear();
+			this.edgePositions.Clear();
 			foreach (Area area in doc.GetAreas(AreaType.All, true))
 			{
-				if (area != this && area.StartPosition == this.EndPosition && area.EndPosition == this.EndPosition && !this.subAreaPositions.ContainsKey(area.Id))
-					this.followingAreas.Add(area.Id);
+				int[] edges = new int[] { this.Edge(area.StartPosition), this.Edge(area.EndPosition) };
+				if (area != this && !this.subAreaPositions.ContainsKey(area.Id) && (edges[0] >= 0 || edges[1] >= 0))
+					this.edgePositions[area.Id] = edges;
 			}
 		}
 
 		/// <summary>
-		/// Puts the areas kept by StoreSubAreaPositions back at their places relative to the start.
+		/// Once its text is shown again: puts the areas kept by StoreSubAreaPositions back at their
+		/// places relative to its start, visible again when they were.
 		/// </summary>
 		protected void RestoreSubAreaPositions(TextDocument doc, bool recursive)
 		{
@@ -94,21 +98,34 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Base
 				int[] position = (int[])entry.Value;
 				child.StartPosition = this.StartPosition + position[0];
 				child.EndPosition = this.StartPosition + position[1];
+				child.Visible = child.Visible || position[2] == 1;
 			}
 		}
 
 		/// <summary>
-		/// Puts the empty areas that stood right after this one, when it was hidden, after it again.
+		/// Once its text is shown again: puts the edges of the areas before, around and after it that
+		/// stood at its start or its end there again.
 		/// </summary>
 		protected void RestoreFollowingAreaPositions(TextDocument doc)
 		{
-			foreach (int id in this.followingAreas)
+			foreach (DictionaryEntry entry in this.edgePositions)
 			{
-				Area area = (Area)doc.GetArea(id);
+				Area area = (Area)doc.GetArea((int)entry.Key);
 				if (area == null)
 					continue;
-				area.StartPosition = area.EndPosition = this.EndPosition;
+				int[] edges = (int[])entry.Value;
+				if (edges[0] >= 0)
+					area.StartPosition = edges[0] == 0 ? this.StartPosition : this.EndPosition;
+				if (edges[1] >= 0)
+					area.EndPosition = edges[1] == 0 ? this.StartPosition : this.EndPosition;
 			}
+		}
+
+		private int Edge(int position)
+		{
+			if (position == this.StartPosition)
+				return 0;
+			return position == this.EndPosition ? 1 : -1;
 		}
 
 		/// <summary>

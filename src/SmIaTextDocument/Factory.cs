@@ -66,6 +66,14 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Base
 			this.timer.Start();
 		}
 
+		/// <summary>
+		/// Stops the guard for good.
+		/// </summary>
+		public void Stop()
+		{
+			this.timer.Dispose();
+		}
+
 		public abstract void Check();
 	}
 

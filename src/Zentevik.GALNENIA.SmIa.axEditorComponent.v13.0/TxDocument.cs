@@ -61,7 +61,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 			}
 			set
 			{
-				int selectionEnd = this.SelectionEnd;
+				int selectionEnd = Math.Max( this.SelectionEnd, value );
 				this.TX.SelStart = value;
 				this.SelectionEnd = selectionEnd;
 			}
@@ -141,6 +141,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 		{
 			using ( new TxDocumentLog( "TxDocument", "Dispose" ) )
 			{
+				this.VisualisationGuard.Stop();
 				txRangeCare.DetachEvents();
 				try
 				{
@@ -278,7 +279,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 							{
 								((TxJumpPointArea)iTempArea).RemoveMask();
 							}
-							if ((iTempArea.Type == AreaType.Jump) && ((TxJumpPointArea)iTempArea).ToDelete)
+							if ((iTempArea.Type == AreaType.Jump) && (((TxJumpPointArea)iTempArea).ToDelete || ((TxJumpPointArea)iTempArea).Range.Delete))
 								toDelete.Add(iTempArea.Id);
 						}
 					}

@@ -276,10 +276,12 @@ namespace Tx4oleLib
 		/// <summary>
 		/// Finds <paramref name="text"/> from <paramref name="start"/>, forwards, or backwards
 		/// (flag bit 1) for the last match ending at or before start. Selects the match and
-		/// returns its position, or -1.
+		/// returns its position, or -1. A start of -1 is the caret.
 		/// </summary>
 		public int Find(string text, int start, int flags)
 		{
+			if (start < 0)
+				start = this.SelStart;
 			int pos = (flags & 1) != 0
 				? this.Text.Substring(0, start).LastIndexOf(text, StringComparison.Ordinal)
 				: this.Text.IndexOf(text, start, StringComparison.Ordinal);

@@ -260,9 +260,8 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
           {
             this.UpdateRanges(txDocument.SelStart, iAmount, 0, false);
           }
-
-          m_bKeyDown = false;
 	      }
+        m_bKeyDown = false;
 
       if (cbf != null)
       {

@@ -329,7 +329,10 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 				RefreshHighlighting();
 
 				// insert trailing blanks
-				selEnd = InsertTrailingBlank(textRange);
+				if (trailingBlank)
+					selEnd = InsertTrailingBlank(textRange);
+				else
+					selEnd = textRange.End;
 				
 				if (jumpPointList.Count > 0)
 				{
