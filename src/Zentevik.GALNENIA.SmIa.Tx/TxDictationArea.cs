@@ -197,7 +197,9 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 				else
 				{
 					TxRange tempRange = txDocument.RC.CreateRange(fromPos,toPos);
+					int start = textRange.Start; // text put in at the area's start stays inside it
 					tempRange.SetText(text);
+					textRange.Start = start;
 					tempRange.Delete = true;
 	                int newFrom = tempRange.End - textRange.Start;
 	                SelectFromTo(newFrom, newFrom);

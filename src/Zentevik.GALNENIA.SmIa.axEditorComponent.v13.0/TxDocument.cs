@@ -925,7 +925,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 			using (new TxDocumentLog("TxDocument", "SplitArea", areaId, pos, includeSplitPosition))
 			{
 				TxArea area = (TxArea)this.GetArea( areaId );
-				return this.SplitArea( area, area.StartPosition + pos, true );
+				return this.SplitArea( area, area.StartPosition + pos, includeSplitPosition );
 			}
 		}
 		internal ISplitInfo SimpleAreaSplit ( TxArea area, int pos )
@@ -1087,6 +1087,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 								TempAreaDeletionInfo.DeletedFrom = 0;
 								TempAreaDeletionInfo.DeletedTo = TempArea.EndPosition - TempArea.StartPosition;
 								TempAreaDeletionInfo.RawText   = GetRawText(TempArea.StartPosition, TempArea.EndPosition);
+								TempAreaDeletionInfoArrayList.Add (TempAreaDeletionInfo);
 								ToDeleteArrayList.Add(TempArea.Id);
 							}
 						}

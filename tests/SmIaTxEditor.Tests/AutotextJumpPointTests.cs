@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using Zentevik.GALNENIA.SmIa.Editor.TextInterface;
@@ -189,11 +188,6 @@ namespace SmIaTxEditor.Tests
 			Assert.Null(editor.Document.GetArea(jumpPoint.Id));
 		}
 
-		private static void Key(Editor editor, string handler)
-		{
-			typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor.Control, new object[] { new KeyEventArgs(Keys.Back) });
-		}
-
 		[Theory]
 		[InlineData(false)] // Backspace held down after it
 		[InlineData(true)] // it was selected and deleted
@@ -202,10 +196,10 @@ namespace SmIaTxEditor.Tests
 			Editor editor = new Editor("ab");
 			TxJumpPointArea jumpPoint = editor.InsertAtCursor<TxJumpPointArea>(AreaType.Jumppoint, 1);
 			editor.Control.Select(selected ? 1 : 6, selected ? 5 : 0);
-			Key(editor, "OnKeyDown");
+			editor.Control.PressKey();
 			editor.Control.Select(1, 5);
 			editor.Control.SelText = "";
-			Key(editor, "OnKeyUp");
+			editor.Control.ReleaseKey();
 			editor.Document.VisualisationGuard.Check();
 			Assert.Null(editor.Document.GetArea(jumpPoint.Id));
 		}

@@ -16,8 +16,18 @@ namespace SmIaTxEditor.Tests
 	{
 		public void Type(string text)
 		{
-			this.OnKeyDown(new KeyEventArgs(Keys.A));
+			this.PressKey();
 			this.SelText = text;
+			this.ReleaseKey();
+		}
+
+		public void PressKey()
+		{
+			this.OnKeyDown(new KeyEventArgs(Keys.A));
+		}
+
+		public void ReleaseKey()
+		{
 			this.OnKeyUp(new KeyEventArgs(Keys.A));
 		}
 	}

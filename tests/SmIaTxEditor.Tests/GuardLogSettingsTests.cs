@@ -12,18 +12,6 @@ namespace SmIaTxEditor.Tests
 {
 	public class GuardLogSettingsTests
 	{
-		// a key that changes no text (an arrow key) goes down or up
-		private sealed class KeyBox : TxTextBox
-		{
-			public void Key(bool down)
-			{
-				if (down)
-					this.OnKeyDown(new KeyEventArgs(Keys.Right));
-				else
-					this.OnKeyUp(new KeyEventArgs(Keys.Right));
-			}
-		}
-
 		private sealed class Lines : TraceListener
 		{
 			public readonly List<string> All = new List<string>();
@@ -38,36 +26,28 @@ namespace SmIaTxEditor.Tests
 			}
 		}
 
-		// "ab Dear Sir" with the autotext "Dear Sir", edited without a key: "ab DearX Sir"
-		private static TxDocument EditedAutotext(TxTextBox control, out int id)
+		// "ab Dear Sir" with the autotext "Dear Sir", edited: "ab DearX Sir"
+		private static Editor EditedAutotext(out int id)
 		{
-			control.Text = "ab ";
-			TxDocument doc = new TxDocument();
-			Assert.True(doc.Initialize(control, null));
-			control.SelStart = 3;
-			ISplitInfo split;
-			IDeletionInfo deletion;
-			TxAutotextArea autotext = (TxAutotextArea)doc.InsertAreaAt(AreaType.Autotext, null, out split, out deletion);
+			Editor editor = new Editor("ab ");
+			TxAutotextArea autotext = editor.InsertAtCursor<TxAutotextArea>(AreaType.Autotext, 3);
 			autotext.SetAutotextFromString("Dear Sir", false, false);
 			id = autotext.Id;
-			control.SelStart = 7;
-			control.SelText = "X";
+			editor.Control.SelStart = 7;
+			editor.Control.Type("X");
 			Assert.True(autotext.HasChanged);
-			return doc;
+			return editor;
 		}
 
 		[Fact]
 		public void GuardTimerEndsAnEditedAutotextAndKeepsItsText()
 		{
-			Editor editor = new Editor("ab ");
-			TxAutotextArea autotext = editor.InsertAtCursor<TxAutotextArea>(AreaType.Autotext, 3);
-			autotext.SetAutotextFromString("Dear Sir", false, false);
-			editor.Control.SelStart = 7;
-			editor.Control.Type("X");
+			int id;
+			Editor editor = EditedAutotext(out id);
 			Stopwatch clock = Stopwatch.StartNew();
-			while (editor.Document.GetArea(autotext.Id) != null && clock.ElapsedMilliseconds < 3000)
+			while (editor.Document.GetArea(id) != null && clock.ElapsedMilliseconds < 3000)
 				Application.DoEvents();
-			Assert.Null(editor.Document.GetArea(autotext.Id));
+			Assert.Null(editor.Document.GetArea(id));
 			Assert.Equal("ab DearX Sir", editor.Text);
 		}
 
@@ -87,22 +67,22 @@ namespace SmIaTxEditor.Tests
 		[Fact]
 		public void GuardIsIdleWhileAKeyIsDownAndChecksAfterItGoesUp()
 		{
-			KeyBox control = new KeyBox();
 			int id;
-			TxDocument doc = EditedAutotext(control, out id);
-			control.Key(true);
-			doc.VisualisationGuard.Check();
-			Assert.NotNull(doc.GetArea(id));
-			control.Key(false);
-			doc.VisualisationGuard.Check();
-			Assert.Null(doc.GetArea(id));
+			Editor editor = EditedAutotext(out id);
+			editor.Control.PressKey();
+			editor.Document.VisualisationGuard.Check();
+			Assert.NotNull(editor.Document.GetArea(id));
+			// a key that leaves the text as it was
+			editor.Control.ReleaseKey();
+			editor.Document.VisualisationGuard.Check();
+			Assert.Null(editor.Document.GetArea(id));
 		}
 
 		[Fact]
 		public void GuardIsIdleWhileTheDocumentIsLocked()
 		{
 			int id;
-			TxDocument doc = EditedAutotext(new TxTextBox(), out id);
+			TxDocument doc = EditedAutotext(out id).Document;
 			doc.Locked++;
 			doc.VisualisationGuard.Check();
 			Assert.NotNull(doc.GetArea(id));

@@ -176,34 +176,20 @@ namespace SmIaTxEditor.Tests
 			Assert.Equal(4, pos);
 		}
 
-		private sealed class KeyBox : TxTextBox
-		{
-			public void Key(bool down)
-			{
-				KeyEventArgs key = new KeyEventArgs(Keys.Right);
-				if (down)
-					this.OnKeyDown(key);
-				else
-					this.OnKeyUp(key);
-			}
-		}
-
 		[Fact]
 		public void CursorSurroundingsAreEmptyOnlyWhileAKeyIsDown()
 		{
-			KeyBox box = new KeyBox { Text = "one two" };
-			TxDocument d = new TxDocument();
-			Assert.True(d.Initialize(box, null));
-			box.SelStart = 4;
+			Editor e = new Editor("one two");
+			e.Control.SelStart = 4;
 			string text = "x";
 			int pos = 9;
-			box.Key(true);
-			d.GetCursorSurroundings(1, 1, ref text, ref pos);
+			e.Control.PressKey();
+			e.Document.GetCursorSurroundings(1, 1, ref text, ref pos);
 			Assert.Equal("", text);
 			Assert.Equal(0, pos);
 			// a key that leaves the text as it was
-			box.Key(false);
-			d.GetCursorSurroundings(1, 1, ref text, ref pos);
+			e.Control.ReleaseKey();
+			e.Document.GetCursorSurroundings(1, 1, ref text, ref pos);
 			Assert.Equal("one two", text);
 			Assert.Equal(4, pos);
 		}

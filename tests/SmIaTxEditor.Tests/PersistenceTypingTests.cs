@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using Zentevik.GALNENIA.SmIa.Editor.Base;
@@ -35,12 +34,6 @@ namespace SmIaTxEditor.Tests
 			TxJumpPointArea jump = (TxJumpPointArea)e.Document.GetArea(2);
 			Assert.Equal("a;b=c", jump["SmIaDisplayName"]);
 			Assert.True(jump.Masked);
-		}
-
-		// raises OnKeyDown or OnKeyUp alone, as the window's key message does
-		private static void Key(Control control, string handler)
-		{
-			typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new KeyEventArgs(Keys.A) });
 		}
 
 		[Theory]
@@ -177,8 +170,8 @@ namespace SmIaTxEditor.Tests
 		public void KeyUpWithoutTextChangeEndsTheKeyDown()
 		{
 			Editor e = new Editor("one two");
-			Key(e.Control, "OnKeyDown");
-			Key(e.Control, "OnKeyUp");
+			e.Control.PressKey();
+			e.Control.ReleaseKey();
 			Assert.False(e.Document.RC.IsKeyDown);
 			Assert.Equal(0, e.Document.Locked);
 		}
@@ -196,7 +189,7 @@ namespace SmIaTxEditor.Tests
 				form.Show();
 				e.Control.Focus();
 				e.Control.SelStart = 0;
-				Key(e.Control, "OnKeyDown");
+				e.Control.PressKey();
 				e.Control.SelText = "X";
 				other.Focus();
 				DateTime end = DateTime.Now.AddSeconds(5);
