@@ -151,13 +151,13 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Base
 		/// </summary>
 		public IArea GetParent(IArea area, AreaType type)
 		{
-			ArrayList holders = new ArrayList();
+			ArrayList candidates = new ArrayList();
 			foreach (Area candidate in this.areaCollection.RawAreaArrayList)
 			{
-				if ((candidate.Type & type) == candidate.Type && this.IsInside((Area)area, candidate))
-					holders.Add(candidate);
+				if ((candidate.Type & type) == candidate.Type)
+					candidates.Add(candidate);
 			}
-			return this.Innermost(holders, null);
+			return this.Innermost(candidates, (Area)area);
 		}
 
 		/// <summary>
