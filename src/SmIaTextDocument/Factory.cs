@@ -24,8 +24,8 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Base
 	}
 
 	/// <summary>
-	/// Watches the document's autotexts and jump points: once started by Initialize, a timer on the
-	/// program's message loop calls Check() while the guard is enabled.
+	/// Watches the document's autotexts and jump points: once started by Start, when the document is
+	/// attached, a timer on the program's message loop calls Check() while the guard is enabled.
 	/// </summary>
 	public abstract class VisualisationGuard
 	{
@@ -51,7 +51,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Base
 		}
 
 		/// <summary>
-		/// Keeps the document and starts the guard.
+		/// Keeps the document; the guard waits for Start.
 		/// </summary>
 		public void Initialize(TextDocument doc)
 		{
@@ -63,6 +63,13 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Base
 				if (this.Enabled)
 					this.Check();
 			};
+		}
+
+		/// <summary>
+		/// Starts the guard, once the document is attached.
+		/// </summary>
+		public void Start()
+		{
 			this.timer.Start();
 		}
 

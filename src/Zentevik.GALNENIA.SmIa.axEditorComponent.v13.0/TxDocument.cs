@@ -177,6 +177,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 				this.txWindow = new TxWindow( this, new IntPtr( txDocument.hWnd ) );
 				this.txDocument.HideSelection = false;
 				this.txRangeCare = new TxRangeCaretaker(this.txDocument, this);
+				this.VisualisationGuard.Start();
 
 				formatStringTable[ (int)TxDocument.TX_STORAGE_FORMAT ] = "\n";
 				// load the meta data (if any), if metaData == null, the documentSupports

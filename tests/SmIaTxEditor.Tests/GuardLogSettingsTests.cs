@@ -65,6 +65,16 @@ namespace SmIaTxEditor.Tests
 		}
 
 		[Fact]
+		public void GuardOfADocumentWhoseControlWasRefusedLeavesTheMessageLoopAlone()
+		{
+			TxDocument doc = new TxDocument();
+			Assert.False(doc.Initialize(new object(), null));
+			Stopwatch clock = Stopwatch.StartNew();
+			while (clock.ElapsedMilliseconds < 700)
+				Application.DoEvents();
+		}
+
+		[Fact]
 		public void GuardIsIdleWhileAKeyIsDownAndChecksAfterItGoesUp()
 		{
 			int id;
