@@ -30,13 +30,13 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 					throw new System.ArgumentNullException("TxAreaEnumerator: areas array is null");
 				}
 
-				if ( filterOptions.ExcludeEnclosingAreas )
+				if ( options.ExcludeEnclosingAreas && options.RestrictToSelection )
 				{
 					TxDocumentLog.Trace("TxAreaEnumerator", "TxAreaEnumerator", "filterOptions.ExcludeEnclosingAreas not implemented", SmIaErrorLevel.Warning);
 					throw new System.NotImplementedException("ExcludeEnclosingAreas not implemented");
 				}
 
-				if ( filterOptions.FurtherOptions != null )
+				if ( options.FurtherOptions != null )
 				{
 					TxDocumentLog.Trace("TxAreaEnumerator", "TxAreaEnumerator", "filterOptions.FurtherOptions not implemented", SmIaErrorLevel.Warning);
 					throw new System.NotImplementedException("filterOptions.FurtherOptions not implemented");
@@ -170,16 +170,18 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 				// check type
 				if ( (temp.Type & this.filterOptions.AreaTypes) == temp.Type )
 				{
-					if ( this.filterOptions.ExpandDirection == Direction.Left )
+					bool p = ( temp.StartPosition == temp.EndPosition );
+
+					if ( this.filterOptions.RestrictToSelection && this.filterOptions.ExpandDirection == Direction.Left )
 					{
-						area = (temp.EndPosition > start) ? temp : null;
+						area = (p ? temp.EndPosition >= start : temp.EndPosition > start) ? temp : null;
 
 						if ( area != null )
 							this.currentArea = area;
 					}
-					else if ( this.filterOptions.ExpandDirection == Direction.Right )
+					else if ( this.filterOptions.RestrictToSelection && this.filterOptions.ExpandDirection == Direction.Right )
 					{
-						area = (temp.StartPosition < start) ? temp : null;
+						area = (p ? temp.StartPosition <= start : temp.StartPosition < start) ? temp : null;
 
 						if ( area != null )
 							this.currentArea = area;
@@ -191,7 +193,8 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 							break;
 						}
 
-						if ( Helper.Intersection(temp.StartPosition, temp.EndPosition, start, end) > 0 )
+						if ( ( this.txDocument.IsSelection() && !p ) ? Helper.Intersection(temp.StartPosition, temp.EndPosition, start, end) > 0
+							: p ? ( start >= temp.StartPosition && start <= temp.EndPosition ) : ( start > temp.StartPosition && start < temp.EndPosition ) )
 						{
 							this.currentArea = temp;
 						}
@@ -321,7 +324,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 		/// <param name="asParent">Insert before all areas with same start?</param>
 		public override void Add(Area area, bool asParent)
 		{
-			using ( new TxDocumentLog("TxAreaCollection", "Add", area.Id) ) 
+			using ( new TxDocumentLog("TxAreaCollection", "Add", area == null ? -1 : area.Id) ) 
 			{
 				if ( area == null )
 				{

@@ -280,7 +280,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 							{
 								((TxJumpPointArea)iTempArea).RemoveMask();
 							}
-							if ((iTempArea.Type == AreaType.Jump) && (((TxJumpPointArea)iTempArea).ToDelete || ((TxJumpPointArea)iTempArea).Range.Delete))
+							if ((iTempArea.Type == AreaType.Jump) && (((TxJumpPointArea)iTempArea).ToDelete || (((TxJumpPointArea)iTempArea).Range != null && ((TxJumpPointArea)iTempArea).Range.Delete)))
 								toDelete.Add(iTempArea.Id);
 						}
 					}
@@ -695,11 +695,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 				base.SaveMetaDataToString(out meta);
 				if (meta != null  &&  meta.Length > 0)
 				{
-					metaData = new byte[meta.Length];
-					for (int i=0; i < meta.Length; i++)
-					{
-						metaData[i] = (byte)meta[i];
-					}
+					metaData = System.Text.Encoding.UTF8.GetBytes(meta);
 				}
 			}
 		}
@@ -722,18 +718,21 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 				this.Locked++;
 				this.CleanUp(AreaType.All);
 				((TXTextControl)this.TX).Text = "";
-				((TXTextControl)this.TX).LoadFromMemory(documentData, TxDocument.RTF_STORAGE_FORMAT, false);
+				try
+				{
+					((TXTextControl)this.TX).LoadFromMemory(documentData, TxDocument.RTF_STORAGE_FORMAT, false);
+				}
+				catch
+				{
+					this.Locked--;
+					throw;
+				}
 			
 				if (metaData != null && metaData.Length > 0)
 				{
 					AreaData[] areaData = null;
-					char[] meta = new char[metaData.Length];
-					for (int i=0; i < meta.Length; i++)
-					{
-						meta[i] = (char)metaData[i];
-					}
 					// Initialization of all other user defined areas!!
-					string metaString = new string(meta);
+					string metaString = System.Text.Encoding.UTF8.GetString(metaData);
 					base.LoadMetaDataFromString(metaString, out areaData);
 					if (areaData != null)
 						this.Initialize( areaData );
@@ -770,7 +769,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 						if (this.txDocument.Save( fileName, 0, TxDocument.TX_STORAGE_FORMAT, false ) == 0)
 						{
 							TxDocumentLog.Trace("TxDocument", "Save", "data could not be saved (tx-format)", SmIaErrorLevel.FATAL);
-							return;
+							throw new IaTxException( "TxDocument, Save: data could not be saved (tx-format)" );
 						}
 					} catch (System.Exception exc) 
 					{
@@ -786,7 +785,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 						if (this.txDocument.Save( fileName, 0, TxDocument.RTF_STORAGE_FORMAT, false ) == 0)
 						{
 							TxDocumentLog.Trace("TxDocument", "Save", "data could not be saved (rtf-format)", SmIaErrorLevel.FATAL);
-							return;
+							throw new IaTxException( "TxDocument, Save: data could not be saved (rtf-format)" );
 						}
 					} catch (System.Exception exc) 
 					{

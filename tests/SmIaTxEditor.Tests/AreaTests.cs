@@ -142,6 +142,17 @@ namespace SmIaTxEditor.Tests
 			Assert.Equal("3-8 8", Span(editor, area.Id) + " " + editor.Control.SelStart);
 		}
 
+		[Fact]
+		public void DictationAreaGrowingBeforeTheCursorShiftsIt()
+		{
+			Editor editor = new Editor("Hi there");
+			TxDictationArea area = editor.Insert<TxDictationArea>(AreaType.Dictation, 0, 2);
+			editor.Control.SelStart = 5;
+			area.SetText("Hello");
+			Assert.Equal("Hello there", editor.Text);
+			Assert.Equal(8, editor.Control.SelStart);
+		}
+
 		[Theory]
 		[InlineData(0, 0, "Big world")]
 		[InlineData(0, 3, "Big ld")]

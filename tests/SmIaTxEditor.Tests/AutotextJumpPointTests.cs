@@ -70,6 +70,9 @@ namespace SmIaTxEditor.Tests
 			editor.Control.SelStart = 2;
 			editor.Control.Type("x");
 			Assert.True(autotext.HasChanged);
+			// a document the control can't read leaves the document unlocked
+			Assert.Throws<IaTxException>(() => autotext.SetAutotextFromMemory(System.Text.Encoding.ASCII.GetBytes(@"{\rtf1\ansi \u99999?}"), null, false, false));
+			Assert.Equal(0, editor.Document.Locked);
 		}
 
 		[Theory]
@@ -171,6 +174,15 @@ namespace SmIaTxEditor.Tests
 			Assert.Equal("a[X]b", editor.Text);
 			Assert.Equal(new[] { 1, 4, 3, 0 }, Places(editor, jumpPoint));
 			Assert.False(jumpPoint.Masked);
+		}
+
+		[Fact]
+		public void JumpPointOverTextAroundItsTags_IsCutBackToThem()
+		{
+			Editor editor = new Editor("xy[Z]tu");
+			TxJumpPointArea jumpPoint = editor.Insert<TxJumpPointArea>(AreaType.Jumppoint, 1, 6);
+			Assert.True(jumpPoint.HasChanged);
+			Assert.Equal(new[] { 2, 5 }, new[] { jumpPoint.StartPosition, jumpPoint.EndPosition });
 		}
 
 		[Theory]

@@ -82,9 +82,12 @@ namespace SmIaTxEditor.Tests
 		[Theory]
 		[InlineData(AreaType.Dictation | AreaType.Autotext, false, Direction.Both, 0, 0, "1 2 3 5")]
 		[InlineData(AreaType.All, true, Direction.Both, 2, 3, "1 2 4")]
+		[InlineData(AreaType.All, true, Direction.Both, 10, 0, "4 3")]
+		[InlineData(AreaType.All, false, Direction.Left, 10, 0, "1 2 4 3 5")]
 		// Left: the areas reaching past the cursor, Right: those starting before it
 		[InlineData(AreaType.All, true, Direction.Left, 10, 0, "4 3 5")]
 		[InlineData(AreaType.All, true, Direction.Right, 10, 0, "1 2 4 3")]
+		[InlineData(AreaType.All, true, Direction.Right, 14, 0, "1 2 4 3 5")]
 		public void SlaveCollectionsFilterTheAreas(AreaType types, bool restrict, Direction direction, int start, int length, string ids)
 		{
 			Editor e = Layout();
@@ -92,6 +95,15 @@ namespace SmIaTxEditor.Tests
 			e.Control.SelLength = length;
 			TxAreaCollection all = (TxAreaCollection)e.Document.GetAreas(AreaType.All, true);
 			Assert.Equal(ids, Ids(all.GetSlave(new AreaCollection.AreaFilterOptions(types, restrict, true, direction, false, null))));
+		}
+
+		[Fact]
+		public void SlaveCollectionsRefuseTheOptionsTheyDoNotImplement()
+		{
+			Editor e = Layout();
+			TxAreaCollection all = (TxAreaCollection)e.Document.GetAreas(AreaType.All, true);
+			Assert.Throws<System.NotImplementedException>(() => Ids(all.GetSlave(new AreaCollection.AreaFilterOptions(AreaType.All, true, true, Direction.Both, true, null))));
+			Assert.Throws<System.NotImplementedException>(() => Ids(all.GetSlave(new AreaCollection.AreaFilterOptions(AreaType.All, false, true, Direction.Both, false, "more"))));
 		}
 
 		[Fact]

@@ -47,6 +47,7 @@ namespace SmIaTxEditor.Tests
 			TypingTextBox loaded = new TypingTextBox();
 			loaded.Load(file, 0, metaFile ? TxDocument.TX_STORAGE_FORMAT : TxDocument.RTF_STORAGE_FORMAT, false);
 			AssertSavedCameBack(new Editor(loaded.Text, meta ?? file));
+			Assert.Throws<IaTxException>(() => Saved().Document.Save(Path.Combine(file + ".missing", "x.rtf"), meta));
 			File.Delete(file);
 			if (metaFile)
 				File.Delete(meta);
@@ -56,6 +57,7 @@ namespace SmIaTxEditor.Tests
 		public void LoadFromMemoryReplacesTextAndAreasWithTheSavedOnes()
 		{
 			Editor saved = Saved();
+			saved.Document.RecoveryId = "Ωμέγα";
 			byte[] documentData, metaData;
 			saved.Document.SaveToMemory(out documentData, out metaData);
 			Editor e = new Editor("old text");
@@ -63,6 +65,11 @@ namespace SmIaTxEditor.Tests
 			e.Document.LoadFromMemory(ref documentData, ref metaData);
 			AssertSavedCameBack(e);
 			Assert.Equal(saved.Document.Guid, e.Document.Guid);
+			Assert.Equal("Ωμέγα", e.Document.RecoveryId);
+			Assert.Equal(0, e.Document.Locked);
+			// a document the control can't read leaves the document unlocked
+			byte[] unreadable = System.Text.Encoding.ASCII.GetBytes(@"{\rtf1\ansi \u99999?}");
+			Assert.ThrowsAny<Exception>(() => e.Document.LoadFromMemory(ref unreadable, ref metaData));
 			Assert.Equal(0, e.Document.Locked);
 		}
 

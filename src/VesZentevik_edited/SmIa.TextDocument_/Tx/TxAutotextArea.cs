@@ -169,9 +169,19 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 				// Replace text and attributes
 				int charsLoaded = txDocument.TX.Text.Length;
 
-				txDocument.TX.LoadFromMemory(documentData, 
-					5, 
-					true);
+				try
+				{
+					txDocument.TX.LoadFromMemory(documentData, 
+						5, 
+						true);
+				}
+				catch (Exception exception)
+				{
+					txDocument.TX.LockWindowUpdate = false;
+					txDocument.Locked--;
+					TxDocumentLog.Trace ("TxAutotextArea", "SetAutotextFromMemory", "cannot load document: " + exception, SmIaErrorLevel.Error);
+					throw new IaTxException ("TxAutotextArea, SetAutotextFromMemory: cannot load document: " + exception);
+				}
 
 				charsLoaded = txDocument.TX.Text.Length - charsLoaded;	//There is a bug in TX5.1! In some cases it does not include the last char.
 				textRange.End = textRange.Start + charsLoaded;
@@ -187,12 +197,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 				{
 					AreaData[] data = null;
 
-					char[] headerText = new char [metaData.Length];
-					for(int i = 0; i< headerText.Length;++i)
-					{
-						headerText[i] = (char)(metaData[i]);
-					}
-					string headerString = new string(headerText);
+					string headerString = System.Text.Encoding.UTF8.GetString(metaData);
 								
 					txDocument.LoadAreaDataFromString(headerString, out data, true);
 
@@ -594,6 +599,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 
 				if (rangesList.Count > 0)
 				{
+					snapShot.length = 0;
 					// build result string by iteratig through ranges
 					foreach(TxRange range in rangesList)
 					{

@@ -356,6 +356,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 					if(iStart > 0) 
 					{
 						textRange.Start += iStart;
+						sText = sText.Substring(iStart);
 					}
 					else 
 					{

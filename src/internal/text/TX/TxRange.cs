@@ -323,6 +323,8 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 
 				if(iForeColor != -1)
 				{
+					txDocument.SelStart = Start;
+					txDocument.SelLength = End - Start;
 					txDocument.FormatSelection = true;
 					txDocument.ForeColor = (uint)iForeColor;
 				}
@@ -347,6 +349,8 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 						catch(Exception ex1)
 						{
 							TxDocumentLog.Trace("SmIaTxRange", "SetText (substring)", ex1.ToString(), SmIaErrorLevel.Error);
+							sText = sOldPart;
+							iDeltaText = 0;
 						}
 					}
 				}
@@ -362,6 +366,8 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 					catch(Exception ex2)
 					{
 						TxDocumentLog.Trace("SmIaTxRange", "SetText (fullstring)", ex2.ToString(), SmIaErrorLevel.Error);
+						sText = sOldPart;
+						iDeltaText = 0;
 					}
 
 					m_bDrawForeColor = false;
@@ -570,7 +576,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 		/// of the TX text selection and adjusts them
 		/// if needed.
 		/// </summary>
-		/// <param name="iPos">Changed position.</param>
+		/// <param name="iPos">End of the changed text, after the change.</param>
 		/// <param name="iAmount">Changed amount.</param>
 		/// <param name="bCaretInText">Is the caret in the changed range?</param>
 		private void RestoreSelection(int iPos, int iAmount, bool bCaretInText)
@@ -584,7 +590,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 			else
 			{
 				// Change is before the cursor
-				if(iPos < iSelStart)
+				if(iPos - iAmount < iSelStart)
 				{
 					iSelStart += iAmount;
 				}
