@@ -98,5 +98,5 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 		}
 
 		#endregion // public_methods
-	} // class TxSelection
+	} // class InternalTxSelection
 }
