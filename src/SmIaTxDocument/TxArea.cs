@@ -236,7 +236,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 			
 						// go to this range 
 						this.Select();
-						this.txDocument.TX.LoadFromMemory(this.aHideBuffer, 5, true);
+						this.txDocument.TX.LoadFromMemory(this.aHideBuffer, TxDocument.RTF_STORAGE_FORMAT, true);
 
 						// Range must be extended by the number of characters for unhiding,
 						// otherwise the text is not placed within the range.
@@ -285,7 +285,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 						// perform remove
 						this.Select();
 
-						this.aHideBuffer = this.txDocument.TX.SaveToMemory(5, true);
+						this.aHideBuffer = this.txDocument.TX.SaveToMemory(TxDocument.RTF_STORAGE_FORMAT, true);
 
 						this.iBufLen = this.textRange.Length;
 

@@ -299,7 +299,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 				slave.areaTable = this.areaTable;
 				slave.FilterOptions = options;
 
-				return (AreaCollection)slave;
+				return slave;
 			}
 		}
 
@@ -335,8 +335,8 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 				// always adding to hashtable
 				this.areaTable.Add(area.Id, area);
 
-				int AddStart = ((TxArea)area).StartPosition;
-				int AddEnd = ((TxArea)area).EndPosition;
+				int AddStart = area.StartPosition;
+				int AddEnd = area.EndPosition;
 				// we need to insert it at the proper position
 				for (int i = 0; i < this.areaList.Count; i++)
 				{

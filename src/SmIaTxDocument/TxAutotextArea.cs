@@ -172,7 +172,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 				try
 				{
 					txDocument.TX.LoadFromMemory(documentData, 
-						5, 
+						TxDocument.RTF_STORAGE_FORMAT, 
 						true);
 				}
 				catch (Exception exception)
@@ -281,12 +281,12 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 					if (loadMeta)
 						txDocument.TX.Load (fileName,
 											0,
-											3,
+											TxDocument.TX_STORAGE_FORMAT,
 											true);
 					else
 						txDocument.TX.Load (fileName,
 											0,
-											5,
+											TxDocument.RTF_STORAGE_FORMAT,
 											true);
 				}
 				catch (Exception exception)

@@ -179,7 +179,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 				this.txRangeCare = new TxRangeCaretaker(this.txDocument, this);
 				this.VisualisationGuard.Start();
 
-				formatStringTable[ (int)TxDocument.TX_STORAGE_FORMAT ] = "\n";
+				formatStringTable[ TxDocument.TX_STORAGE_FORMAT ] = "\n";
 				// load the meta data (if any), if metaData == null, the documentSupports
 				// no additional areas like hotspots and is therefore always considered
 				// "loaded" correctly,
@@ -359,7 +359,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 		}
 		public override void SetParagraphFormatString( string paragraph )
 		{
-			this.formatStringTable[ (int) TxDocument.TX_STORAGE_FORMAT ] = paragraph;
+			this.formatStringTable[ TxDocument.TX_STORAGE_FORMAT ] = paragraph;
 		}
 		
 		public override void StoreSelection()
@@ -717,10 +717,10 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 
 				this.Locked++;
 				this.CleanUp(AreaType.All);
-				((TXTextControl)this.TX).Text = "";
+				this.TX.Text = "";
 				try
 				{
-					((TXTextControl)this.TX).LoadFromMemory(documentData, TxDocument.RTF_STORAGE_FORMAT, false);
+					this.TX.LoadFromMemory(documentData, TxDocument.RTF_STORAGE_FORMAT, false);
 				}
 				catch
 				{
