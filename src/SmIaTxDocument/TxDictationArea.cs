@@ -38,8 +38,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 
 		private string PrepareText(string text) 
 		{
-			TxDocumentLog log = new TxDocumentLog( "TxDictationArea","PrepareText",text);
-            try
+			using (new TxDocumentLog( "TxDictationArea","PrepareText",text))
             {
                 string markAreas = ConfigurationSettings.AppSettings.Get("MarkAreas");
                 if (markAreas != null && markAreas == "1")
@@ -47,10 +46,6 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
                     return (text == null) ? "[]" : ("[" + text + "]");
                 }
                 return text;
-            }
-            finally
-            {
-                if (log != null) log.Dispose();
             }
 		}
 
@@ -71,8 +66,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 		/// </summary>
 		internal int GetSplitPoint()
 		{
-			TxDocumentLog log = new TxDocumentLog("TxDictationArea","GetSplitPoint");
-            try
+			using (new TxDocumentLog("TxDictationArea","GetSplitPoint"))
             {
                 if (textRange == null || textRange.GetText() == null)
                 {
@@ -91,10 +85,6 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
                 }
                 return -1;
             }
-            finally
-            {
-                if (log != null) log.Dispose();
-            }
 		}
 
         /// <summary>
@@ -104,8 +94,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
         /// <returns>Text of the area.</returns>
 		public string GetText(out ISplitInfo splitInfo )
 		{
-			TxDocumentLog log = new TxDocumentLog("TxDictationArea","GetText");
-            try
+			using (new TxDocumentLog("TxDictationArea","GetText"))
             {
                 splitInfo = null;
                 int splitPoint = GetSplitPoint();
@@ -120,10 +109,6 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 
                 return textRange.GetText();
             }
-            finally
-            {
-                if (log != null) log.Dispose();
-            }
 		}
 
 		/// <summary>
@@ -131,8 +116,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 		/// </summary>
 		public void SetText(string text)
 		{
-			TxDocumentLog log = new TxDocumentLog("TxDictationArea","SetText",text);
-			try
+			using (new TxDocumentLog("TxDictationArea","SetText",text))
 			{
 				Boolean isEmpty = (textRange.GetText()==null || textRange.GetText()=="");
 				SetForeColor();
@@ -141,10 +125,6 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 	            {
 	                txDocument.FreeNestedArea(this);
 	            }
-			}
-			finally
-			{
-			    if (log != null) log.Dispose();
 			}
 		}
 
@@ -156,8 +136,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 		/// <param name="toPos"></param>
 		public void SetTextFromTo(string text, int fromPos, int toPos)
 		{
-			TxDocumentLog log = new TxDocumentLog("TxDictationArea","SetTextFromTo",text,fromPos,toPos);
-			try
+			using (new TxDocumentLog("TxDictationArea","SetTextFromTo",text,fromPos,toPos))
 			{
 				txDocument.Locked++;
 	            if (text == null)
@@ -207,10 +186,6 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 				SetForeColor();
 				txDocument.Locked--;
 			}
-			finally
-			{
-				if (log != null) log.Dispose();
-			}
 		}
 
         /// <summary>
@@ -219,18 +194,13 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
         /// <param name="text"></param>
         public void ReplaceSelection(string text)
         {
-			TxDocumentLog log = new TxDocumentLog("TxDictationArea","ReplaceSelection",text);
-			try
+			using (new TxDocumentLog("TxDictationArea","ReplaceSelection",text))
 			{
 				TxDocumentLog.Trace("TxDictationArea", "ReplaceSelection", "Selection within Range: SelStart-RangeStart: " + (txDocument.TX.SelStart-textRange.Start) + "\tSelStart+SelLength-RangeStart: "
 	                                                                            + (txDocument.TX.SelStart+txDocument.TX.SelLength-textRange.Start), SmIaErrorLevel.Debug1 );
 				SetTextFromTo(RemoveBinaryCharacters(text),
 								txDocument.TX.SelStart-textRange.Start,
 								txDocument.TX.SelStart+txDocument.TX.SelLength-textRange.Start);
-			}
-			finally
-			{
-				if (log != null) log.Dispose();
 			}
         }
 
@@ -241,8 +211,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
         /// <param name="toPos">To position</param>
 		public void SelectFromTo(int fromPos, int toPos)
 		{
-			TxDocumentLog log = new TxDocumentLog("TxDictationArea","SelectFromTo",fromPos,toPos);
-			try
+			using (new TxDocumentLog("TxDictationArea","SelectFromTo",fromPos,toPos))
 			{
 				if (fromPos>toPos) 
 				{
@@ -260,10 +229,6 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 				}
 				txDocument.TX.SelStart  = selStart;
 				txDocument.TX.SelLength = selEnd-selStart;
-			}
-			finally
-			{
-				if (log != null) log.Dispose();
 			}
 		}
 

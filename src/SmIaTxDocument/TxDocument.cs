@@ -156,15 +156,13 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 
 		public override bool Initialize(object obj, object metaData)
 		{
-			using ( TxDocumentLog log = new TxDocumentLog("TxDocument", "Initialize", obj, metaData) )
+			using ( new TxDocumentLog("TxDocument", "Initialize", obj, metaData) )
 			{
 				try
 				{
 					if (obj is AxHost)
 					{
-						AxHost axh;
-						axh = (AxHost)obj;
-						obj = axh.GetOcx();
+						obj = ((AxHost)obj).GetOcx();
 					}
 
 					txDocument = ( TXTextControl )obj;

@@ -227,8 +227,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 
 			string sFullText = textRange.GetText() != null ? textRange.GetText() : "";
 
-            string tmp = sFullText;
-			sFullText = tmp.Trim(startTag, endTag);
+			sFullText = sFullText.Trim(startTag, endTag);
 				
 			System.Collections.ArrayList children = txDocument.GetChildren(this, null, false);
 			
@@ -279,8 +278,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 
 				string sFullText = GetFieldTextForRemoveMask();
 				
-				string tmp = this.originalRange.text;
-				string maskText = tmp.Trim(startTag, endTag);
+				string maskText = this.originalRange.text.Trim(startTag, endTag);
 
                 if (sFullText.EndsWith(maskText))
                 {

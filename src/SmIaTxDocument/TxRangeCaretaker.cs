@@ -83,7 +83,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
     /// </summary>
     public void CleanUp()
     {
-      using (TxDocumentLog txlog = new TxDocumentLog("TxRangeCaretaker", "CleanUp"))
+      using (new TxDocumentLog("TxRangeCaretaker", "CleanUp"))
       {
 
        if (m_lstRanges != null)
@@ -107,7 +107,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
     public void UpdateRanges(int iPos, int iAmount, int iSelLen, bool bInArea)
     {
 
-      using (TxDocumentLog txlog = new TxDocumentLog("TxRangeCaretaker",
+      using (new TxDocumentLog("TxRangeCaretaker",
           "UpdateRanges", iPos, iAmount, iSelLen, bInArea))
       {
 
@@ -156,7 +156,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
     /// <returns>Created text range.</returns>
     public TxRange CreateRange()
     {
-      using (TxDocumentLog txlog = new TxDocumentLog("TxRangeCaretaker", "CreateRange"))
+      using (new TxDocumentLog("TxRangeCaretaker", "CreateRange"))
       {
 
        	TxRange oRange = new TxRange(txDocument, this);
@@ -175,7 +175,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
     /// <returns>Created text range.</returns>
     public TxRange CreateRange(int iStart, int iEnd)
     {
-      using (TxDocumentLog txlog = new TxDocumentLog("TxRangeCaretaker", "CreateRange", iStart, iEnd))
+      using (new TxDocumentLog("TxRangeCaretaker", "CreateRange", iStart, iEnd))
       {
 
        	TxRange oRange = this.CreateRange();
@@ -212,7 +212,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
     /// <param name="Flags">Status of special keys.</param>
     private void txDoc_KeyDownEvent(ref short keyCode, short Flags)
     {
-      using (TxDocumentLog txlog = new TxDocumentLog("TxRangeCaretaker", "txDoc_KeyDownEvent", keyCode, Flags))
+      using (new TxDocumentLog("TxRangeCaretaker", "txDoc_KeyDownEvent", keyCode, Flags))
       {
 
      	  // Lock document to avoid recalculation of ranges by internal functions.
@@ -238,7 +238,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
     /// <param name="Flags">Status of special keys.</param>
     private void txDoc_KeyUpEvent(ref short keyCode, short Flags)
     {
-      using (TxDocumentLog txlog = new TxDocumentLog("TxRangeCaretaker", "txDoc_KeyUpEvent", keyCode, Flags))
+      using (new TxDocumentLog("TxRangeCaretaker", "txDoc_KeyUpEvent", keyCode, Flags))
       {
 
 	        if (m_oDocState.KeyCode != keyCode)

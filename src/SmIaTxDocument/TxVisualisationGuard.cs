@@ -18,7 +18,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 
 		public override void Check( )
 		{
-      using (TxDocumentLog oLog = new TxDocumentLog("TxVisualisationGuard", "Check"))
+      using (new TxDocumentLog("TxVisualisationGuard", "Check"))
       {
       
       try
