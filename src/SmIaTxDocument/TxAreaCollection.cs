@@ -87,12 +87,12 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 					{
 						found = false;
 
-						bool p = ( area.StartPosition == area.EndPosition );
+						bool isEmpty = ( area.StartPosition == area.EndPosition );
 
 						// -- expand to the Left
 						if ( this.filterOptions.ExpandDirection == Direction.Left )
 						{
-							if ( p )
+							if ( isEmpty )
 								found = (area.EndPosition >= this.txDocument.TX.SelStart);
 							else
 								found = (area.EndPosition > this.txDocument.TX.SelStart);
@@ -100,7 +100,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 						// -- expand to the Right
 						else if ( this.filterOptions.ExpandDirection == Direction.Right )
 						{
-							if ( p )
+							if ( isEmpty )
 								found = (area.StartPosition <= this.txDocument.TX.SelStart);
 							else
 								found = (area.StartPosition < this.txDocument.TX.SelStart);
@@ -108,11 +108,11 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 						// -- get the areas that overlap the selection
 						else
 						{
-							if ( this.txDocument.IsSelection() && !p )
+							if ( this.txDocument.IsSelection() && !isEmpty )
 							{
 								found = (Helper.Intersection(area.StartPosition, area.EndPosition, this.txDocument.TX.SelStart, this.txDocument.TX.SelStart + this.txDocument.TX.SelLength) > 0);
 							}
-							else if ( p  )
+							else if ( isEmpty  )
 							{
 								found = (this.txDocument.TX.SelStart >= area.StartPosition && this.txDocument.TX.SelStart <= area.EndPosition);
 							}
@@ -170,18 +170,18 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 				// check type
 				if ( (temp.Type & this.filterOptions.AreaTypes) == temp.Type )
 				{
-					bool p = ( temp.StartPosition == temp.EndPosition );
+					bool isEmpty = ( temp.StartPosition == temp.EndPosition );
 
 					if ( this.filterOptions.RestrictToSelection && this.filterOptions.ExpandDirection == Direction.Left )
 					{
-						area = (p ? temp.EndPosition >= start : temp.EndPosition > start) ? temp : null;
+						area = (isEmpty ? temp.EndPosition >= start : temp.EndPosition > start) ? temp : null;
 
 						if ( area != null )
 							this.currentArea = area;
 					}
 					else if ( this.filterOptions.RestrictToSelection && this.filterOptions.ExpandDirection == Direction.Right )
 					{
-						area = (p ? temp.StartPosition <= start : temp.StartPosition < start) ? temp : null;
+						area = (isEmpty ? temp.StartPosition <= start : temp.StartPosition < start) ? temp : null;
 
 						if ( area != null )
 							this.currentArea = area;
@@ -193,8 +193,8 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 							break;
 						}
 
-						if ( ( this.txDocument.IsSelection() && !p ) ? Helper.Intersection(temp.StartPosition, temp.EndPosition, start, end) > 0
-							: p ? ( start >= temp.StartPosition && start <= temp.EndPosition ) : ( start > temp.StartPosition && start < temp.EndPosition ) )
+						if ( ( this.txDocument.IsSelection() && !isEmpty ) ? Helper.Intersection(temp.StartPosition, temp.EndPosition, start, end) > 0
+							: isEmpty ? ( start >= temp.StartPosition && start <= temp.EndPosition ) : ( start > temp.StartPosition && start < temp.EndPosition ) )
 						{
 							this.currentArea = temp;
 						}

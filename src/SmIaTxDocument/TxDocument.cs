@@ -476,39 +476,39 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 		{
 			using ( new TxDocumentLog("TxDocument", "GetTextBetweenAreas", fromId, toId ))
 			{
-				int fromPos, fromLength, toPos, toLength;
+				int fromPos, fromEnd, toPos, toEnd;
 				int start, length;
 				if ( fromId == -1 )
 				{
-					fromPos = fromLength = 0;
+					fromPos = fromEnd = 0;
 				}
 				else
 				{
 					TxArea fromArea = (TxArea)this.GetArea( fromId );
 					if ( fromArea == null ) return null;
 					fromPos = fromArea.StartPosition;
-					fromLength = fromArea.EndPosition;
+					fromEnd = fromArea.EndPosition;
 				}
 				if ( toId == -1 )
 				{
-					toPos = toLength = this.txDocument.Text.Length;
+					toPos = toEnd = this.txDocument.Text.Length;
 				}
 				else
 				{
 					TxArea toArea = (TxArea)this.GetArea( toId );
 					if ( toArea == null ) return null;
 					toPos = toArea.StartPosition;
-					toLength = toArea.EndPosition;
+					toEnd = toArea.EndPosition;
 				}
-				if (fromLength < toLength)
+				if (fromEnd < toEnd)
 				{
-					start = fromLength;
-					length = toPos - fromLength;
+					start = fromEnd;
+					length = toPos - fromEnd;
 				}
 				else
 				{
-					start = toLength;
-					length = fromPos - toLength;
+					start = toEnd;
+					length = fromPos - toEnd;
 				}
 				return this.txDocument.Text.Substring ( start, length );
 			}
@@ -573,9 +573,9 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 				string wordsBefore = this.GetWords(1, maxWordsBefore, area.StartPosition );
 				if ( wordsBefore != null ) 
 					text = wordsBefore ;
-				string afterWords = this.GetWords(0, maxWordsAfter, area.EndPosition);
-				if ( afterWords != null ) 
-					text += afterWords;
+				string wordsAfter = this.GetWords(0, maxWordsAfter, area.EndPosition);
+				if ( wordsAfter != null ) 
+					text += wordsAfter;
 				cursorPositionInText = ( wordsBefore != null ) ? wordsBefore.Length : 0;
 				TextDocumentLog.MethodTrace("SmIaTxDocument", "TxDocument", "GetAreaSurroundings", string.Format("{0},{1}", text, cursorPositionInText));
 			}
@@ -943,15 +943,15 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 		{
 			using (new TxDocumentLog("TxDocument", "SimpleAreaSplit", startPos, endPos))
 			{
-				int endArea = area.EndPosition;
+				int areaOldEnd = area.EndPosition;
 				area.EndPosition = startPos;
 				TxRange range = RC.CreateRange ( startPos, endPos );
 				Area newArea    = this.GetFactory().NewArea ( this.GetNextAreaId(), area.Type, this, range );
 				areaCollection.Add ( newArea );
-				range = RC.CreateRange ( endPos, endArea );
-				Area endArea2    = this.GetFactory().NewArea ( this.GetNextAreaId(), area.Type, this, range );
-				areaCollection.Add ( endArea2 );
-				int[] leftAreas  = new int[] { area.Id    , newArea.Id, endArea2.Id };
+				range = RC.CreateRange ( endPos, areaOldEnd );
+				Area endArea    = this.GetFactory().NewArea ( this.GetNextAreaId(), area.Type, this, range );
+				areaCollection.Add ( endArea );
+				int[] leftAreas  = new int[] { area.Id    , newArea.Id, endArea.Id };
 				int[] leftPos    = new int[] { startPos - area.StartPosition, endPos - area.StartPosition };
 				return new SmIaSplitInfo( area.Id, leftAreas, leftPos );
 			}
@@ -1099,9 +1099,9 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 				{
 					this.DeleteArea( (int)ToDeleteArrayList[i] , false );
 				}
-				SmIaAreaDeletionInfo[] SirAreaDeletionInfoArray = 
+				SmIaAreaDeletionInfo[] SmIaAreaDeletionInfoArray = 
 					(SmIaAreaDeletionInfo[])TempAreaDeletionInfoArrayList.ToArray( typeof( SmIaAreaDeletionInfo ) );
-				deletionInfo = new SmIaDeletionInfo( SirAreaDeletionInfoArray );
+				deletionInfo = new SmIaDeletionInfo( SmIaAreaDeletionInfoArray );
 				Locked --;
 			}
 		}

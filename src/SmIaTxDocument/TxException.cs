@@ -11,7 +11,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 	/// these are raised when TxDocument or TxArea
 	/// methods are called with invalid parameters,
 	/// in invalid situations or when an exception
-	/// is retrieved from the CRTF studio TXtextControl.<BR>
+	/// is retrieved from the TX Text Control.<BR>
 	/// Not COM visible by default.
 	/// </summary>
 	[ComVisible(false)]
@@ -56,5 +56,5 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 		{}
 		
 		#endregion // constructor
-	} // class TxException
+	} // class IaTxException
 }

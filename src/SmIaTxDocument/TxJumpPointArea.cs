@@ -85,14 +85,14 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 					return;
 				}
 
-				TxRange rc = FieldRange;
-				string bm = rc.GetText();
+				TxRange fieldRange = FieldRange;
+				string fieldText = fieldRange.GetText();
 				
-				rc.Delete = true;
+				fieldRange.Delete = true;
 
 				// Is this update due to having opened the document?
 				if(txDocument.Load &&
-					val != bm)
+					val != fieldText)
 				{
 					Initialized = true;
 					return;
@@ -127,9 +127,9 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 
 				base.Initialize(doc, id, info);
 
-				string bm = textRange.GetText() != null ? textRange.GetText() : "";
+				string sText = textRange.GetText() != null ? textRange.GetText() : "";
 
-				if(bm == "")
+				if(sText == "")
 				{
 					textRange.SetText(originalRange.text);
 				}

@@ -7,7 +7,7 @@ using TX = Tx4oleLib.TXTextControl;
 namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 {
 	/// <summary>
-	/// This class represents a range in the the CRTF studio TXtextControl
+	/// This class represents a range in the TX Text Control
     /// where this specific range can be defined as a  start and end character
     /// position in the TX text control.
 	/// <I>A better name would be 'marked text range', but due to backwards

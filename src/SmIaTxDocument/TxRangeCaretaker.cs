@@ -24,7 +24,7 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
     private TxDocument TxTextDocument;
     private bool m_bKeyDown;
     private bool m_bChange;
-    private CallbackFunc cbf;
+    private CallbackFunc keyUpCallback;
 
     private TxDelta m_oDocState;
     private ArrayList m_toDelete;
@@ -65,8 +65,8 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
     /// <value>Callback.</value>
     public CallbackFunc KeyUpCallback
     {
-      get{ return cbf; }
-      set{ cbf = value; }
+      get{ return keyUpCallback; }
+      set{ keyUpCallback = value; }
     }
 
     /// <summary>
@@ -263,10 +263,10 @@ namespace Zentevik.GALNENIA.SmIa.Editor.Tx
 	      }
         m_bKeyDown = false;
 
-      if (cbf != null)
+      if (keyUpCallback != null)
       {
-        cbf();
-        cbf = null;
+        keyUpCallback();
+        keyUpCallback = null;
       }
       }
       catch (Exception ex)
